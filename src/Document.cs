@@ -82,7 +82,15 @@ namespace HeightMapTweak
 
 		public Image SlopeImage
 		{
-			get { return _slopeImage; }
+			get
+			{
+				// Made on first use when no settings were set since the document was opened.
+				if (_slopeImage == null)
+				{
+					MakeSlopeImage();
+				}
+				return _slopeImage;
+			}
 		}
 
 		public SlopeMapSettings SlopeSettings

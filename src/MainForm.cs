@@ -13,7 +13,6 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using SourceGrid2;
 
 namespace HeightMapTweak
 {
@@ -545,6 +544,7 @@ namespace HeightMapTweak
 				_document.Dispose();
 			}
 			_document = null;
+			_selectionArea.Clear();
 			UpdateMenuStrip();
 		}
 
@@ -584,6 +584,7 @@ namespace HeightMapTweak
 					SetCaption();
 					imageView.Focus();
 					imageView.SetImage(_document.HeightImage);
+					menuItemViewSlope.Checked = false;
 					
 					SlopeInfoForm frmSlope = new SlopeInfoForm();
 					frmSlope.Settings = _document.SlopeSettings;
