@@ -468,7 +468,16 @@ namespace HeightMapTweak
 			// Stopped before opening, because the modal dialog keeps pumping messages and the
 			// timer would otherwise keep firing every 10 ms and reopen the prompt.
 			startupTimer.Stop();
-			CommandOpen();
+			// Mono raises timer ticks outside the message loop's exception handler, so an error
+			// here is handed to OnThreadException by hand, as a menu command's would be.
+			try
+			{
+				CommandOpen();
+			}
+			catch (Exception ex)
+			{
+				Application.OnThreadException(ex);
+			}
 		}
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
