@@ -28,7 +28,6 @@ namespace HeightMapTweak
 		/// The weights read from _mask, indexed y*width+x.
 		/// </summary>
 		byte[] _selection = null;
-		bool _hasSelection = false;
 		Rectangle _bounds = Rectangle.Empty;
 
 		public SelectionArea(ImageViewControl view)
@@ -42,7 +41,7 @@ namespace HeightMapTweak
 		/// </summary>
 		public bool HasSelection
 		{
-			get { return _hasSelection; }
+			get { return _bounds.Width > 0; }
 		}
 
 		/// <summary>
@@ -105,7 +104,6 @@ namespace HeightMapTweak
 			_mask = null;
 			_overlay = null;
 			_selection = null;
-			_hasSelection = false;
 			_bounds = Rectangle.Empty;
 			_view.Invalidate();
 		}
@@ -192,8 +190,8 @@ namespace HeightMapTweak
 		}
 
 		/// <summary>
-		/// Keeps the weights, works out HasSelection and Bounds, tints the overlay and repaints the
-		/// view.
+		/// Keeps the weights, works out Bounds (and with it HasSelection), tints the overlay and
+		/// repaints the view.
 		/// </summary>
 		void SetWeights(byte[] weights)
 		{
@@ -211,8 +209,7 @@ namespace HeightMapTweak
 			}
 
 			_selection = weights;
-			_hasSelection = maxX >= 0;
-			_bounds = _hasSelection ? Rectangle.FromLTRB(minX, minY, maxX + 1, maxY + 1) : Rectangle.Empty;
+			_bounds = maxX >= 0 ? Rectangle.FromLTRB(minX, minY, maxX + 1, maxY + 1) : Rectangle.Empty;
 
 			if (_overlay == null || _overlay.Size != _mask.Size)
 			{
@@ -257,7 +254,7 @@ namespace HeightMapTweak
 
 		void view_Paint(object sender, PaintEventArgs e)
 		{
-			if (_hasSelection && _view.Image != null && _view.Image.Size == _overlay.Size)
+			if (HasSelection && _view.Image != null && _view.Image.Size == _overlay.Size)
 			{
 				e.Graphics.DrawImage(_overlay, _view.GetImageRectangle());
 			}

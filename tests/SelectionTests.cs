@@ -14,9 +14,7 @@ namespace HeightMapTweak
 		static SelectionArea SelectSquare(ImageViewControl view, int left, int size)
 		{
 			SelectionArea selection = new SelectionArea(view);
-			Graphics g = selection.BeginSelect();
-			g.FillRectangle(Brushes.Red, left, left, size, size);
-			selection.EndSelect(g);
+			TestSupport.Select(selection, new Rectangle(left, left, size, size));
 			return selection;
 		}
 
@@ -105,9 +103,7 @@ namespace HeightMapTweak
 			{
 				SelectionArea selection = TestSupport.Get<SelectionArea>(form, "_selectionArea");
 				TestSupport.Get<ImageViewControl>(form, "imageView").SetImage(new Bitmap(100, 100));
-				Graphics g = selection.BeginSelect();
-				g.FillRectangle(Brushes.Red, 0, 0, 10, 10);
-				selection.EndSelect(g);
+				TestSupport.Select(selection, new Rectangle(0, 0, 10, 10));
 				TestSupport.Call(form, "UpdateMenuStrip");
 				ToolStripMenuItem clear = TestSupport.Get<ToolStripMenuItem>(form, "menuItemSelectionClear");
 				Assert.True(clear.Enabled);
@@ -116,9 +112,7 @@ namespace HeightMapTweak
 				Assert.False(selection.HasSelection);
 				Assert.False(clear.Enabled);
 
-				g = selection.BeginSelect();
-				g.FillRectangle(Brushes.Red, 0, 0, 10, 10);
-				selection.EndSelect(g);
+				TestSupport.Select(selection, new Rectangle(0, 0, 10, 10));
 				TestSupport.Call(form, "CloseDocument");
 				Assert.False(selection.HasSelection);
 			}

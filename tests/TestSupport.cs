@@ -41,6 +41,16 @@ namespace HeightMapTweak
 			return heights;
 		}
 
+		/// <summary>
+		/// Selects the area as the tools do, by painting it red on the mask.
+		/// </summary>
+		public static void Select(SelectionArea selection, Rectangle area)
+		{
+			Graphics g = selection.BeginSelect();
+			g.FillRectangle(Brushes.Red, area);
+			selection.EndSelect(g);
+		}
+
 		static FieldInfo Field(object target, string name)
 		{
 			Type t = target.GetType();

@@ -53,9 +53,7 @@ namespace HeightMapTweak
 			ImageViewControl view = new ImageViewControl();
 			view.SetImage(document.HeightImage);
 			SelectionArea selection = new SelectionArea(view);
-			Graphics g = selection.BeginSelect();
-			g.FillRectangle(Brushes.Red, 16, 16, 32, 32);
-			selection.EndSelect(g);
+			TestSupport.Select(selection, new Rectangle(16, 16, 32, 32));
 
 			using (ToolForm form = MakeTool(name, document, selection))
 			{
