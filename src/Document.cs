@@ -433,6 +433,8 @@ namespace HeightMapTweak
 			// Heights come from the blue channel's top byte only, so an image loaded here has
 			// zeros in every low byte.
 			CopyImageIntoRaw(bitmap, new Rectangle(0, 0, bitmap.Width, bitmap.Height), d._raw, bitmap.Width, new Point(0, 0));
+			// Released once its heights are copied, so the file can be saved over.
+			img.Dispose();
 			d._fileName = fileName;
 			d.MakeImage();
 			// Set after MakeImage so a freshly opened file never starts dirty.
@@ -577,11 +579,18 @@ namespace HeightMapTweak
 				{
 					// Throwing here happens before _fileName and the dirty flag are updated, so a
 					// failed save leaves both unchanged.
+					temp.Dispose();
 					throw new InputErrorException("Could not save height map because the destination image format could not be determined");
 				}
 
-				temp.Save(fileName, imgFormat);
-				temp.Dispose();
+				try
+				{
+					temp.Save(fileName, imgFormat);
+				}
+				finally
+				{
+					temp.Dispose();
+				}
 			}
 
 			_fileName = fileName;

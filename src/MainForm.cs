@@ -553,6 +553,8 @@ namespace HeightMapTweak
 				_document.Dispose();
 			}
 			_document = null;
+			// The view lets go of the disposed image, which it would otherwise go on painting.
+			imageView.SetImage(null);
 			_selectionArea.Clear();
 			UpdateMenuStrip();
 		}
@@ -566,8 +568,8 @@ namespace HeightMapTweak
 			{
 				string ext = Path.GetExtension(dlgOpen.FileName);
 				// Case-insensitive extension test. Raw files carry no dimensions, so RawFormatForm
-				// supplies RawSize. If that form is cancelled, CloseDocument is never called and
-				// the current document stays open.
+				// supplies RawSize. If that form is cancelled, CloseDocument is never called, the
+				// current document stays open and nothing below runs for it again.
 				if( string.Compare(ext, ".raw", true) == 0 )
 				{
 					RawFormatForm frm = new RawFormatForm(dlgOpen.FileName);
@@ -575,6 +577,12 @@ namespace HeightMapTweak
 					{
 						CloseDocument();
 						_document = Document.FromRaw(dlgOpen.FileName, frm.RawSize);
+						frm.Dispose();
+					}
+					else
+					{
+						frm.Dispose();
+						return;
 					}
 				}
 				else
@@ -583,7 +591,7 @@ namespace HeightMapTweak
 					_document = Document.FromImage(dlgOpen.FileName);
 				}
 
-				// Runs whenever a document is open at this point. It wires up the caption, shows
+				// Runs for the document just opened. It wires up the caption, shows
 				// the height image, and then offers the slope settings. Cancelling that dialog
 				// leaves the document's slope settings unchanged.
 				if( _document != null )
@@ -601,6 +609,7 @@ namespace HeightMapTweak
 					{
 						_document.SlopeSettings = frmSlope.Settings;
 					}
+					frmSlope.Dispose();
 				}
 			}
 		}
@@ -713,6 +722,7 @@ namespace HeightMapTweak
 				// style chosen in the dialog selects the operation.
 				_selectionArea.ModifySelection(frm.FeatherAmount, frm.FeatherStyle);
 			}
+			frm.Dispose();
 		}
 
 		private void menuItemSelectionShrink_Click(object sender, System.EventArgs e)
@@ -734,6 +744,7 @@ namespace HeightMapTweak
 				// with the amount.
 				_selectionArea.ModifySelection(frm.Amount, grow ? ModifySelectionStyle.Grow : ModifySelectionStyle.Shrink);
 			}
+			frm.Dispose();
 		}
 
 		private void menuItemViewSlope_Click(object sender, System.EventArgs e)
@@ -767,6 +778,7 @@ namespace HeightMapTweak
 				if( menuItemViewSlope.Checked )
 					imageView.SetImage(_document.SlopeImage);
 			}
+			frm.Dispose();
 		}
 
 		private void menuItemToolsTurb_Click(object sender, System.EventArgs e)
@@ -776,6 +788,7 @@ namespace HeightMapTweak
 			TurbulenceForm frm = new TurbulenceForm(_document, _selectionArea);
 			if( frm.ShowDialog(this) == DialogResult.OK )
 				imageView.Invalidate();
+			frm.Dispose();
 		}
 
 		private void menuItemToolsBlur_Click(object sender, System.EventArgs e)
@@ -783,6 +796,7 @@ namespace HeightMapTweak
 			GaussianBlurForm frm = new GaussianBlurForm(_document, _selectionArea);
 			if( frm.ShowDialog(this) == DialogResult.OK )
 				imageView.Invalidate();
+			frm.Dispose();
 		}
 
 		private void menuItemSelectionClear_Click(object sender, System.EventArgs e)
@@ -798,6 +812,7 @@ namespace HeightMapTweak
 			NoiseForm frm = new NoiseForm(_document, _selectionArea);
 			if( frm.ShowDialog(this) == DialogResult.OK )
 				imageView.Invalidate();
+			frm.Dispose();
 		}
 
 		private void menuItemToolsStretch_Click(object sender, System.EventArgs e)
@@ -805,6 +820,7 @@ namespace HeightMapTweak
 			StretchSlopeForm frm = new StretchSlopeForm(_document, _selectionArea);
 			if( frm.ShowDialog(this) == DialogResult.OK )
 				imageView.Invalidate();
+			frm.Dispose();
 		}
 	}
 }

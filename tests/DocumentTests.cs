@@ -32,6 +32,18 @@ namespace HeightMapTweak
 
 			InputErrorException error = Assert.Throws<InputErrorException>(() => Document.FromRaw(path, new Size(64, 64)));
 			Assert.StartsWith("Raw height map file is too small", error.Message);
+
+			// Opening closes the shown map first, so the view must not keep painting its disposed image
+			using (MainForm form = new MainForm())
+			{
+				Document shown = TestSupport.OpenRaw(TestSupport.Rough(8, 8), 8);
+				TestSupport.Set(form, "_document", shown);
+				ImageViewControl view = TestSupport.Get<ImageViewControl>(form, "imageView");
+				view.SetImage(shown.HeightImage);
+
+				TestSupport.Call(form, "CloseDocument");
+				Assert.Null(view.Image);
+			}
 		}
 
 		[Theory]
