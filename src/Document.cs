@@ -134,11 +134,11 @@ namespace HeightMapTweak
 
 			fixed (ushort* s = source)
 			{
-				int left = sourceRect.Left + sourceRect.Width;
+				int right = sourceRect.Left + sourceRect.Width;
 				int bottom = sourceRect.Top + sourceRect.Height;
 				for (int y = sourceRect.Top; y < bottom; ++y)
 				{
-					for (int x = sourceRect.Left; x < left; ++x)
+					for (int x = sourceRect.Left; x < right; ++x)
 					{
 						int ssi = (y * sourceBitsWidth) + x;
 						int dsy = (y + destPoint.Y);
@@ -176,21 +176,21 @@ namespace HeightMapTweak
 
 			fixed (ushort* d = dest)
 			{
-				int left = sourceRect.Left + sourceRect.Width;
+				int right = sourceRect.Left + sourceRect.Width;
 				int bottom = sourceRect.Top + sourceRect.Height;
 				for (int y = sourceRect.Top; y < bottom; ++y)
 				{
-					for (int x = sourceRect.Left; x < left; ++x)
+					for (int x = sourceRect.Left; x < right; ++x)
 					{
 						int ssi = y * data.Stride + x * 4;
-						int dds = (y + destPoint.Y) * destBitsWidth + (x + destPoint.X);
+						int dsi = (y + destPoint.Y) * destBitsWidth + (x + destPoint.X);
 
 						// Reads only the blue byte and shifts it to the high byte, so 0xAB becomes
 						// 0xAB00. Heights round-tripped through an image keep only their top 8
 						// bits.
 						byte t = bits[ssi];
 
-						dest[dds] = (ushort)(t << 8);
+						dest[dsi] = (ushort)(t << 8);
 					}
 				}
 			}
@@ -332,13 +332,13 @@ namespace HeightMapTweak
 
 						int index = y * width + x;
 
-						elev = (float)hv[index] / 65535.0f;
+						elev = hv[index] / 65535.0f;
 
 						maxElevDelta = 0.0f;
 
 						for (j = i; j < (i + end); ++j)
 						{
-							float neighborElev = (float)hv[index + coords[j & 7]] / 65535.0f;
+							float neighborElev = hv[index + coords[j & 7]] / 65535.0f;
 							// The delta is positive only when the neighbour is lower, so
 							// maxElevDelta is the steepest drop. It stays 0 at a flat pixel or a
 							// pit.
@@ -358,7 +358,7 @@ namespace HeightMapTweak
 						// The grey part fades as Opacity rises. With height 0x8000 and Opacity 40,
 						// it is 128*60/100=76. With Opacity between 0 and 100, grey plus colour
 						// never exceeds 255.
-						int heightOffset = (int)((hv[index] >> 8) * (100 - settings.Opacity) / 100);
+						int heightOffset = (hv[index] >> 8) * (100 - settings.Opacity) / 100;
 
 						int cr = heightOffset;
 						int cg = heightOffset;
@@ -396,9 +396,9 @@ namespace HeightMapTweak
 							}
 						}
 
-						cr += (int)c.R * settings.Opacity / 100;
-						cg += (int)c.G * settings.Opacity / 100;
-						cb += (int)c.B * settings.Opacity / 100;
+						cr += c.R * settings.Opacity / 100;
+						cg += c.G * settings.Opacity / 100;
+						cb += c.B * settings.Opacity / 100;
 
 						// Reuses index as a byte offset into the locked bitmap. Bytes are in blue,
 						// green, red, alpha order, and full alpha makes premultiplication a no-op.
@@ -537,7 +537,7 @@ namespace HeightMapTweak
 					{
 						// Each pass packs up to 15000 samples, half the 30000-byte buffer, with
 						// the final pass taking only what is left.
-						int cnt = (int)Math.Min(buf.Length >> 1, _raw.Length - i);
+						int cnt = Math.Min(buf.Length >> 1, _raw.Length - i);
 
 						for (int j = 0; j < cnt; ++j)
 						{

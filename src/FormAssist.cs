@@ -6,7 +6,6 @@ using System;
 
 namespace HeightMapTweak
 {
-    using System;
     using System.Windows.Forms;
 
     static class FormAssist

@@ -193,7 +193,7 @@ namespace HeightMapTweak
 					// If our last three points are in a straight line, just edit the 'end' point instead
 					// of adding another point in the middle of the line
 
-					bool createNewSpace = false;
+					bool continuesLine = false;
 					// The two segments are collinear when their cross product is zero. With
 					// p0=(0,0), p1=(2,2) and a new point (5,5), 2*3 equals 3*2, so p1 is moved to
 					// (5,5) instead of adding a point.
@@ -205,10 +205,10 @@ namespace HeightMapTweak
 						int x12 = newTransPoint.X - p1.X;
 						int y01 = p1.Y - p0.Y;
 						int y12 = newTransPoint.Y - p1.Y;
-						createNewSpace = (x01 * y12 == x12 * y01);
+						continuesLine = (x01 * y12 == x12 * y01);
 					}
 
-					if (createNewSpace)
+					if (continuesLine)
 					{
 						_points[_points.Count - 1] = newTransPoint;
 					}
@@ -259,7 +259,6 @@ namespace HeightMapTweak
 
 
 			// Draw the selection accent
-			float scale = _parent.ImageScale;
 			// A single point has no line to draw, so the accent appears from the second point
 			// onwards.
 			if (_points.Count > 1)
@@ -304,12 +303,7 @@ namespace HeightMapTweak
 		{
 			GraphicsPath gp = new GraphicsPath();
 
-			Size size = _parent.Image.Size;
-
 			Graphics g = _selectionArea.BeginSelect();
-
-			PointF origin = (PointF)_parent.GetImageOrigin();
-			PointF scrollOffset = (PointF)_parent.CustomScrollPosition;
 
 			float scale = _parent.ImageScale;
 

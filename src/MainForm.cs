@@ -570,7 +570,7 @@ namespace HeightMapTweak
 				// Case-insensitive extension test. Raw files carry no dimensions, so RawFormatForm
 				// supplies RawSize. If that form is cancelled, CloseDocument is never called, the
 				// current document stays open and nothing below runs for it again.
-				if( string.Compare(ext, ".raw", true) == 0 )
+				if( string.Compare(ext, Document.RawFormatExtension, true) == 0 )
 				{
 					RawFormatForm frm = new RawFormatForm(dlgOpen.FileName);
 					if( frm.ShowDialog(this) == System.Windows.Forms.DialogResult.OK )

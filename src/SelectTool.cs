@@ -69,7 +69,7 @@ namespace HeightMapTweak
 			Point origin = _parent.GetImageOrigin();
 			Point scrollOffset = _parent.CustomScrollPosition;
 
-			// Draw the selectionish accent
+			// Draw the selection accent
 			if (_dragging && _dragStart != _dragEnd)
 			{
 				// Normalising gives a positive size for any drag direction. For example, start
@@ -255,17 +255,12 @@ namespace HeightMapTweak
 		/// </summary>
 		void MakeSelectionArea()
 		{
-			Size size = _parent.Image.Size;
-
 			Graphics g = _selectionArea.BeginSelect();
-			
-			PointF origin = (PointF)_parent.GetImageOrigin();
-			PointF scrollOffset = (PointF)_parent.CustomScrollPosition;
 
 			float scale = _parent.ImageScale;
 
-			PointF ds = (PointF)_dragStart; // drag start
-			PointF de = (PointF)_dragEnd;   // drag end
+			PointF ds = _dragStart; // drag start
+			PointF de = _dragEnd;   // drag end
 
 			// Determine the modification mode
 			Keys modifierKeys = Control.ModifierKeys & Keys.Modifiers;
